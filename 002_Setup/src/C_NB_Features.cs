@@ -190,7 +190,7 @@ namespace Setup
         /// <summary>
         /// Reads the generation from the product-name tokens. For names starting with P, M or C
         /// that have three or more tokens, the first character of the third token is dropped. For
-        /// example "PS63 Modern 8RC" gives 8. For non-Intel, 7 is added.
+        /// example "Modern 14 B10MW" gives 10. For non-Intel, 7 is added.
         /// </summary>
         internal static int GetCpuGenByMarketingName(string MktName, bool isIntel = true)
         {
