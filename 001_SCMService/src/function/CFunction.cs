@@ -47,8 +47,7 @@ namespace SCM_Service.function
         {
             /// <summary>
             /// Each member name is used directly as a table name in SQL, through db.ToString().
-            /// CreateAccessDB only creates DriverUtility, Fan_temp and RawData, so the other names
-            /// need tables made elsewhere.
+            /// CreateAccessDB creates a table for each, beside Fan_temp and RawData.
             /// </summary>
             ResourceUsage,
             CPU,
@@ -196,6 +195,66 @@ namespace SCM_Service.function
                     tab.Columns.Append("Storage_4", DataTypeEnum.adLongVarWChar, 500);
                     tab.Columns.Append("Storage_5", DataTypeEnum.adLongVarWChar, 500);
 
+                    cat.Tables.Append(tab);
+                    tab = null;
+
+
+                    tab = new Table();
+                    // Eight columns for the eight-column InsertToDB; Reserved takes the '' it
+                    // writes.
+                    tab.Name = "ResourceUsage";
+                    tab.Columns.Append("PrimaryKey", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("CPU", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("GPU", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("DISK", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("MEMORY", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("NETWORK", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("Reserved", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("DateTime", DataTypeEnum.adVarWChar, 50);
+                    cat.Tables.Append(tab);
+                    tab = null;
+
+
+                    // The per-process tables, in the column order of the four-column InsertToDB.
+                    foreach (string name in new[] { "CPU", "GPU", "MEMORY", "IO" })
+                    {
+                        tab = new Table();
+                        tab.Name = name;
+                        tab.Columns.Append("PrimaryKey", DataTypeEnum.adVarWChar, 50);
+                        tab.Columns.Append("Process_Name", DataTypeEnum.adVarWChar, 250);
+                        tab.Columns.Append("Usage", DataTypeEnum.adVarWChar, 50);
+                        tab.Columns.Append("DateTime", DataTypeEnum.adVarWChar, 50);
+                        cat.Tables.Append(tab);
+                        tab = null;
+                    }
+
+
+                    tab = new Table();
+                    // Column order of InsertStorageInfoToDB, with DateTime last.
+                    tab.Name = "Storage";
+                    tab.Columns.Append("Name", DataTypeEnum.adVarWChar, 250);
+                    tab.Columns.Append("Model", DataTypeEnum.adVarWChar, 250);
+                    tab.Columns.Append("Type", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("PnPId", DataTypeEnum.adVarWChar, 250);
+                    tab.Columns.Append("Serial", DataTypeEnum.adVarWChar, 100);
+                    tab.Columns.Append("Size", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("FreeSpace", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("PowerCycleCount", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("LoadCycleCount", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("DateTime", DataTypeEnum.adVarWChar, 50);
+                    cat.Tables.Append(tab);
+                    tab = null;
+
+
+                    tab = new Table();
+                    // Column order of InsertBatteryInfoToDB, with DateTime last.
+                    tab.Name = "Battery";
+                    tab.Columns.Append("ID", DataTypeEnum.adVarWChar, 100);
+                    tab.Columns.Append("DesignedCapacity", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("FullChargedCapacity", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("HealthDegree", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("PowerLineStatus", DataTypeEnum.adVarWChar, 50);
+                    tab.Columns.Append("DateTime", DataTypeEnum.adVarWChar, 50);
                     cat.Tables.Append(tab);
                     tab = null;
                     cat = null;

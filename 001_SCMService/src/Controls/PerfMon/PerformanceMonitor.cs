@@ -473,6 +473,7 @@ namespace SCM_Service.Controls.PerfMon
             // Subscribed after the first scan, so the initial lists do not depend on the event.
             // The static event keeps a reference to this instance while it is subscribed.
             System.Net.NetworkInformation.NetworkChange.NetworkAddressChanged += new System.Net.NetworkInformation.NetworkAddressChangedEventHandler(NetworkChange_NetworkAddressChanged);
+            System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged += new System.Net.NetworkInformation.NetworkAvailabilityChangedEventHandler(NetworkChange_NetworkAvailabilityChanged);
             ManagementObjectSearcher ManagementObjSearcher = new ManagementObjectSearcher(new ObjectQuery("SELECT * FROM Win32_OperatingSystem"));
             foreach (ManagementObject obj in ManagementObjSearcher.Get())
             {
@@ -537,6 +538,7 @@ namespace SCM_Service.Controls.PerfMon
             DiskLoading = GetDiskIoLoading();
             BatteryLifePercent = GetBatteryLifePercent();
             PowerPlanName = GetPowerPlanName();
+            PowerConsumption = GetSystemPowerConsumption();
             // GetFanSpeed always returns two ';'-separated fields, so indexes 0 and 1 exist.
             string[] sFans = GetFanSpeed().Split(';');
 
