@@ -67,15 +67,16 @@ namespace SCM_Service
             BatteryInfoList battery = BatteryInfo.GetBatteryInfo();
             string designed = battery.DesignedCapacity.ToString();
             string full = battery.FullChargedCapacity.ToString();
+            string health = battery.HealthDegree.ToString();
             string lifePercent = pm.BatteryLifePercent.ToString();
-            Step(() => cfunction.InsertBatteryInfoToDB(cfunction.DBNAME.Battery, battery.ID, designed, full, battery.HealthDegree.ToString(), battery.PowerLineStatus, DATETIME));
+            Step(() => cfunction.InsertBatteryInfoToDB(cfunction.DBNAME.Battery, battery.ID, designed, full, health, battery.PowerLineStatus, DATETIME));
             Step(() => cfunction.InsertBatteryInfoToCSVFile(DATETIME, designed, full, battery.PowerLineStatus, lifePercent));
 
             string bios = "", ec = "", powerSchmem = "";
             Step(() => bios = cfunction.GetBiosVersion());
             Step(() => ec = cfunction.GetECVersion());
             Step(() => powerSchmem = cfunction.GetPowerSchmem());
-            Step(() => cfunction.InsertRawData(bios, ec, powerSchmem, battery.ID, designed, full, battery.HealthDegree.ToString(), battery.PowerLineStatus, lifePercent,
+            Step(() => cfunction.InsertRawData(bios, ec, powerSchmem, battery.ID, designed, full, health, battery.PowerLineStatus, lifePercent,
                 "", "", "", "", "", "", "", "", "", "", "", DATETIME));
         }
 
