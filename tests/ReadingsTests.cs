@@ -59,7 +59,6 @@ namespace Tests
         [Fact]
         public void GetSystemPowerConsumption_reads_battery_or_adapter_rows()
         {
-            UseSensors("");
             UseWmi(Machine(), Rows("PELRAVEL_Power", 2), Rows("PELRAVEL_Master_Battery", 0, 0, 0, 0, 0, 0, 0, 0, 15200, 0, -3200));
             PerformanceMonitor monitor = new PerformanceMonitor();
             Assert.Equal("45 W", monitor.GetSystemPowerConsumption());
