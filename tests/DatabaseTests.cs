@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using SCM_Service.function;
-using SCM_Service.Libraries;
 using Xunit;
 using static Tests.Fixtures;
 
@@ -82,11 +81,7 @@ namespace Tests
         [Fact]
         public void InsertBatteryInfoToCSVFile_writes_the_header_once_then_a_row_a_call()
         {
-            string file = Constants.__FOLDER_PATH_AI_BATTERY__ + "\\" + DateTime.Now.Year + DateTime.Now.Month + "_log.csv";
-            if (File.Exists(file))
-            {
-                File.Delete(file);
-            }
+            string file = NewBatteryLog();
 
             Assert.True(cfunction.InsertBatteryInfoToCSVFile("2026/03/07 09:00:00", "53500", "50290", "Online", "80"));
             Assert.True(cfunction.InsertBatteryInfoToCSVFile("2026/03/07 09:01:00", "53500", "50290", "Offline", "79"));

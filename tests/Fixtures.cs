@@ -78,6 +78,19 @@ namespace Tests
             return Class(@"root\WMI", name, values.Select(v => property + "=\"" + v + "\"").ToArray());
         }
 
+        /// <summary>
+        /// This month's battery CSV log, deleted so that the test starts it.
+        /// </summary>
+        public static string NewBatteryLog()
+        {
+            string file = Constants.__FOLDER_PATH_AI_BATTERY__ + "\\" + DateTime.Now.Year + DateTime.Now.Month + "_log.csv";
+            if (File.Exists(file))
+            {
+                File.Delete(file);
+            }
+            return file;
+        }
+
         public static void DeleteDatabase()
         {
             if (File.Exists(DatabaseFile))

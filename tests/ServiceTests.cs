@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Threading;
 using SCM_Service;
 using SCM_Service.function;
-using SCM_Service.Libraries;
 using Xunit;
 using static Tests.Fixtures;
 
@@ -19,11 +18,7 @@ namespace Tests
             UseSampleNotebook();
             DeleteDatabase();
             string today = DateTime.Now.ToString("yyyy/MM/dd");
-            string csv = Constants.__FOLDER_PATH_AI_BATTERY__ + "\\" + DateTime.Now.Year + DateTime.Now.Month + "_log.csv";
-            if (File.Exists(csv))
-            {
-                File.Delete(csv);
-            }
+            string csv = NewBatteryLog();
 
             SCMService service = new SCMService();
             // The host calls the protected OnStart and OnStop.
