@@ -25,7 +25,8 @@ namespace Tests
             typeof(SCMService).GetMethod("OnStart", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, new object[] { new string[0] });
             try
             {
-                for (int i = 0; i < 60 && cfunction.GetNewDateTimeFormDB("RawData", false) != today; i++)
+                // The sample creates the database first; reading it before then would race that.
+                for (int i = 0; i < 60 && (!File.Exists(csv) || cfunction.GetNewDateTimeFormDB("RawData", false) != today); i++)
                 {
                     Thread.Sleep(500);
                 }

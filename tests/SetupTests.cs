@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Resources;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using Setup;
@@ -47,6 +50,16 @@ namespace Tests
                 {
                     key?.DeleteValue(value.Value, false);
                 }
+            }
+        }
+
+        [Fact]
+        public void Setup_exe_holds_the_main_window_page_where_App_xaml_StartupUri_points()
+        {
+            using (Stream stream = typeof(C_NB_Features).Assembly.GetManifestResourceStream("Setup.g.resources"))
+            using (ResourceReader reader = new ResourceReader(stream))
+            {
+                Assert.Contains("mainwindow.baml", reader.Cast<DictionaryEntry>().Select(entry => (string)entry.Key));
             }
         }
 

@@ -25,7 +25,6 @@ namespace SCM_Service
 
         protected override void OnStart(string[] args)
         {
-            cfunction.CreateAccessDB();
             m_PerformanceMonitor = new PerformanceMonitor();
             m_Timer = new Timer(RecordSample, null, 0, SAMPLE_INTERVAL_MS);
         }
@@ -49,6 +48,7 @@ namespace SCM_Service
             string DATETIME = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss");
             string PrimaryKey = Guid.NewGuid().ToString("N");
 
+            Step(() => cfunction.CreateAccessDB());
             Step(() => pm.UpdateAll());
             Step(() => cfunction.InsertToDB(cfunction.DBNAME.ResourceUsage, PrimaryKey, pm.CpuUsage.ToString(), pm.GpuUsage.ToString(),
                 pm.DiskLoading.ToString(), pm.MemoryUsage.ToString(), (pm.EthernetTraffic + pm.WifiTraffic).ToString(), DATETIME));
