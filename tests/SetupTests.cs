@@ -6,6 +6,7 @@ using System.Linq;
 using System.Resources;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
+using SCM_Service.Libraries;
 using Setup;
 using Xunit;
 
@@ -144,7 +145,7 @@ namespace Tests
         [Fact]
         public void LogWriter_writes_timestamped_tagged_lines_and_starts_a_full_log_anew()
         {
-            string shared = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MSI\NoteBook\PELRAVEL NBFoundation Service\", "NBFoundationServiceSetup.log");
+            string shared = Constants.__FOLDER_PATH_TO_APPLICATION_SETTINGS__ + @"\NBFoundationServiceSetup.log";
             new LogWriter();
             File.WriteAllLines(shared, new string[19999]);
             new LogWriter();
