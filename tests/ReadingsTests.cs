@@ -1,3 +1,5 @@
+using System.Reflection;
+using Monitor.Hardware;
 using SCM_Service.Controls.PerfMon;
 using SCM_Service.function;
 using Xunit;
@@ -47,13 +49,28 @@ namespace Tests
 
             UseWmi(Machine(), PowerPlans("High performance"), Rows("PELRAVEL_CPU", 0, 65), Rows("PELRAVEL_VGA", 0, 0));
             monitor.IsUsingCelsiusDegree = false;
+            Computer opened = (Computer)typeof(PerformanceMonitor).GetField("m_computer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(monitor);
             monitor.UpdateAll();
+
+            // The pass closed the hardware monitor that it replaced.
+            Assert.Empty(opened.Hardware);
 
             Assert.Equal("149 ℉", monitor.CpuTemperature);
             Assert.Equal("0", monitor.GpuTemperature);
             Assert.Equal(0, monitor.GpuTemperature_int);
             Assert.Equal("High performance", monitor.PowerPlanName);
             Assert.Equal("N/A", monitor.PowerConsumption);
+        }
+
+        [Fact]
+        public void GetProcessUsage_leaves_out_a_process_whose_counters_cannot_be_read()
+        {
+            UseWmi(Machine());
+            PerformanceMonitor monitor = new PerformanceMonitor();
+
+            // Mono's Process counters have no "ID Process", so each lookup fails as it does for a
+            // process that has exited since the instances were listed.
+            Assert.Empty(monitor.GetProcessUsage());
         }
 
         [Fact]

@@ -374,6 +374,9 @@ namespace SCM_Service.Controls.PerfMon
         private System.Net.NetworkInformation.NetworkInterface[] NICs = NetworkInterface.GetAllNetworkInterfaces();
         private List<NetworkInterface> ListNicEthernet = new List<NetworkInterface>();
         private List<NetworkInterface> ListNicWireless = new List<NetworkInterface>();
+        // Held while the network-change events rescan, on a pool thread, and while UpdateAll
+        // reads the traffic, so that neither sees the lists half filled.
+        private readonly object m_NicLock = new object();
 
         private bool isVortex = true;
         private bool _isUsingCelsiusDegree = true;
@@ -548,9 +551,14 @@ namespace SCM_Service.Controls.PerfMon
             GpuTemperature = GetGpuTemperature(IsUsingCelsiusDegree);
             CpuTemperature = GetCpuTemperature(IsUsingCelsiusDegree);
 
-            EthernetTraffic = GetEthernetTraffic();
-            WifiTraffic = GetWireless80211Traffic();
+            lock (m_NicLock)
+            {
+                EthernetTraffic = GetEthernetTraffic();
+                WifiTraffic = GetWireless80211Traffic();
+            }
 
+            // The monitor opened before this pass is closed before it is replaced.
+            m_computer.Close();
             m_computer = new Computer { GPUEnabled = true };
             m_computer.Open();
         }
@@ -836,7 +844,7 @@ namespace SCM_Service.Controls.PerfMon
                         nItem++;
                     }
 
-                    if(( (charge << 8) & 0x0080) == 0)
+                    if(( (charge << 8) & 0x8000) == 0)
                     {
                         int unit = (charge << 8) + peak;
 
@@ -1075,8 +1083,10 @@ namespace SCM_Service.Controls.PerfMon
             {
                 string sWirelessName = "";
 
+                ListNetTotalPerformanceCounter_WIFI.ForEach(counter => counter.Dispose());
                 ListNetTotalPerformanceCounter_WIFI.Clear();
                 ListNicWireless.Clear();
+                ListNetTotalPerformanceCounter_LAN.ForEach(counter => counter.Dispose());
                 ListNetTotalPerformanceCounter_LAN.Clear();
                 ListNicEthernet.Clear();
 
@@ -1112,15 +1122,21 @@ namespace SCM_Service.Controls.PerfMon
 
         private void NetworkChange_NetworkAddressChanged(object sender, EventArgs e)
         {
-            NICs = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces();
+            lock (m_NicLock)
+            {
+                NICs = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces();
 
-            GetAllNIC();
+                GetAllNIC();
+            }
         }
 
         private void NetworkChange_NetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
         {
-            NICs = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces();
-            GetAllNIC();
+            lock (m_NicLock)
+            {
+                NICs = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces();
+                GetAllNIC();
+            }
         }
 
         private string ConvertToProperUnit(int networkTraffic)
@@ -1226,8 +1242,8 @@ namespace SCM_Service.Controls.PerfMon
 
             #region GPU 
             List<GPUProcessInfo> lstGpuProcess = new List<GPUProcessInfo>();
-            // Any failure here, such as a process that has exited, stops the GPU scan. Processes
-            // not yet grouped then report a GPU usage of 0.
+            // An engine of a process that has exited is skipped. Any other failure here stops the
+            // GPU scan, and processes not yet grouped then report a GPU usage of 0.
             try
             {
                 var GPUcategory =
@@ -1246,7 +1262,14 @@ namespace SCM_Service.Controls.PerfMon
                     
                     if (m_find == null)
                     {
-                        m_find = new GPUProcessInfo(Process.GetProcessById(Convert.ToInt32(instanceStrings[1])).ProcessName, instanceStrings[1]);
+                        try
+                        {
+                            m_find = new GPUProcessInfo(Process.GetProcessById(Convert.ToInt32(instanceStrings[1])).ProcessName, instanceStrings[1]);
+                        }
+                        catch (ArgumentException)
+                        {
+                            continue;
+                        }
                         lstGpuProcess.Add(m_find);
                     }
 
@@ -1266,6 +1289,21 @@ namespace SCM_Service.Controls.PerfMon
 
             }
             #endregion
+            // The first CPU sample of each process, so that the read after the one-second sleep
+            // covers that interval.
+            Dictionary<string, CounterSample> firstSamples = new Dictionary<string, CounterSample>();
+            foreach (var p in category[0].GetInstanceNames())
+            {
+                try
+                {
+                    process.InstanceName = p;
+                    firstSamples[p] = process.NextSample();
+                }
+                catch
+                {
+                    // Exited since it was listed.
+                }
+            }
             System.Threading.Thread.Sleep(1000);
             if (category.Length > 0)
             {
@@ -1276,42 +1314,56 @@ namespace SCM_Service.Controls.PerfMon
                     int currentId = Process.GetCurrentProcess().Id;
                     foreach (var p in processes)
                     {
-                        // Several instances can share a base name, so the PID comes from the ID
-                        // Process counter rather than from the name.
-                        int id = (int)category[0].GetCounters(p).First(cnt => cnt.CounterName == "ID Process").RawValue;
-                        string sProcess_Name = System.Diagnostics.Process.GetProcessById(id).ProcessName;
-                          
-                        // The Idle entry and this service's own process are left out of the list.
-                        if (sProcess_Name != "Idle"  && id != currentId)
+                        PerformanceCounter[] counters = new PerformanceCounter[0];
+                        // A process that exited after the instances were listed, or started after
+                        // the first samples, is left out.
+                        try
                         {
-                            process.InstanceName = p;
-                            value = process.NextValue() / Environment.ProcessorCount;
+                            counters = category[0].GetCounters(p);
+                            // Several instances can share a base name, so the PID comes from the ID
+                            // Process counter rather than from the name.
+                            int id = (int)counters.First(cnt => cnt.CounterName == "ID Process").RawValue;
+                            string sProcess_Name = System.Diagnostics.Process.GetProcessById(id).ProcessName;
 
-  
-                            // Working Set - Private is in bytes, and dividing by 1024 gives whole
-                            // kilobytes. Example: 52,428,800 → 51200.
-                            double mem = category[0].GetCounters(p).First(cnt => cnt.CounterName == CounterName_Memory_1).RawValue / (1024);
-                            double IO = category[0].GetCounters(p).First(cnt => cnt.CounterName == CounterName_Network_1).RawValue;
-
-
-                            double gRaw = 0;
-                            try
+                            // The Idle entry and this service's own process are left out of the list.
+                            if (sProcess_Name != "Idle"  && id != currentId)
                             {
-                                // Matched by exact decimal PID text. No match passes null, which
-                                // yields 0.
-                                gRaw = Math.Round(GetProcessGpuUsage(lstGpuProcess.Find(x => x.ID == id.ToString())), 1);
+                                process.InstanceName = p;
+
+                                // Working Set - Private is in bytes, and dividing by 1024 gives whole
+                                // kilobytes. Example: 52,428,800 → 51200.
+                                double mem = counters.First(cnt => cnt.CounterName == CounterName_Memory_1).RawValue / (1024);
+                                double IO = counters.First(cnt => cnt.CounterName == CounterName_Network_1).RawValue;
+
+
+                                double gRaw = 0;
+                                try
+                                {
+                                    // Matched by exact decimal PID text. No match passes null, which
+                                    // yields 0.
+                                    gRaw = Math.Round(GetProcessGpuUsage(lstGpuProcess.Find(x => x.ID == id.ToString())), 1);
+                                }
+                                catch
+                                {
+                                }
+                                // Process CPU time is summed over all logical processors, so it is
+                                // divided by ProcessorCount. Example: 200 on 8 processors gives 25.0.
+                                value = Math.Round((CounterSample.Calculate(firstSamples[p], process.NextSample()) / Environment.ProcessorCount), 1);
+                                lstUsage.Add(new Usage { ProcessName = sProcess_Name, CPU_Usage = value, GPU_Usage = gRaw, Memory_Usage = mem, IO_Usage = IO });
                             }
-                            catch
-                            {
-                            }
-                            // Process CPU time is summed over all logical processors, so it is
-                            // divided by ProcessorCount. Example: 200 on 8 processors gives 25.0.
-                            value = Math.Round((process.NextValue() / Environment.ProcessorCount), 1);
-                            lstUsage.Add(new Usage { ProcessName = sProcess_Name, CPU_Usage = value, GPU_Usage = gRaw, Memory_Usage = mem, IO_Usage = IO });
+                        }
+                        catch
+                        {
+                        }
+                        finally
+                        {
+                            foreach (var counter in counters) counter.Dispose();
                         }
                     }
                 }
             }
+            process.Dispose();
+            lstGpuProcess.ForEach(gpuProcess => gpuProcess.PerfCounters.ForEach(counter => counter.Dispose()));
             return lstUsage;
         }
 
