@@ -144,7 +144,7 @@ namespace SCM_Service.function
                     tab.Columns.Append("Version", DataTypeEnum.adVarWChar, 50);
                     tab.Columns.Append("InstallDate", DataTypeEnum.adVarWChar, 50);
                     // Appending the table creates it in the file. If any later table fails, the
-                    // tables already appended stay and bReturn remains false.
+                    // file is deleted and bReturn remains false.
                     cat.Tables.Append(tab);
                     tab = null;
 
@@ -258,8 +258,6 @@ namespace SCM_Service.function
                     cat.Tables.Append(tab);
                     tab = null;
                     cat = null;
-                    // The connection is only closed on success. On failure it is left to the COM
-                    // release.
                     con.Close();
                     con = null;
 
@@ -268,7 +266,15 @@ namespace SCM_Service.function
                 }
                 catch
                 {
-
+                    // A file with tables missing is deleted, so that the next call builds it again.
+                    try
+                    {
+                        con.Close();
+                        File.Delete(Libraries.Constants.__FOLDER_PATH_TO_APPLICATION_SETTINGS__ + "\\" + Libraries.Constants.__DB_NAME);
+                    }
+                    catch
+                    {
+                    }
                 }
 
             }
@@ -851,6 +857,7 @@ namespace SCM_Service.function
             String sPowerSchmem = Res[Res.Length - 1];
 
             ExeProcess.WaitForExit();
+            ExeProcess.Close();
 
             return sPowerSchmem;
         }
