@@ -1307,7 +1307,8 @@ namespace SCM_Service.Controls.PerfMon
             System.Threading.Thread.Sleep(1000);
             if (category.Length > 0)
             {
-                var processes = category[0].GetInstanceNames();
+                // The processes sampled before the sleep; one started since then has no first sample.
+                var processes = firstSamples.Keys.ToArray();
                 if (processes.Length > 0)
                 {
                     
@@ -1315,8 +1316,7 @@ namespace SCM_Service.Controls.PerfMon
                     foreach (var p in processes)
                     {
                         PerformanceCounter[] counters = new PerformanceCounter[0];
-                        // A process that exited after the instances were listed, or started after
-                        // the first samples, is left out.
+                        // A process that exited after its first sample is left out.
                         try
                         {
                             counters = category[0].GetCounters(p);
