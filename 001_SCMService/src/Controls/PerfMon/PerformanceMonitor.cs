@@ -30,7 +30,7 @@ namespace SCM_Service.Controls.PerfMon
 
         //The help about performance counter : https://technet.microsoft.com/en-us/library/aa389422
 
-        public const string ProcessName = "Process";
+        public const string CategoryName_Process = "Process";
         private const string CategoryName_CPU = "Processor"; // The category name is localized string, so this name is not sure to other language.
         public const string CounterName_CPU = "% Processor Time";
         private const string InstanceName_CPU = "_Total";
@@ -46,7 +46,7 @@ namespace SCM_Service.Controls.PerfMon
         private const string CounterName_Memory = "Available MBytes";
 
         //Available Mbytes is the amount of physical memory, in Megabytes, immediately available for allocation to a process or for system use.
-        public const string CounterName_Memory_1 = "Working Set - Private";
+        public const string CounterName_Process_Memory = "Working Set - Private";
         private PerformanceCounter MemoryPerformanceCounter;
 
         private int m_iTotalMemoryInMB; //MB
@@ -57,7 +57,7 @@ namespace SCM_Service.Controls.PerfMon
 
         private const string CategoryName_Network = "Network Interface";
         private const string CounterName_Network_Total = "Bytes Total/sec"; //Counter List : https://technet.microsoft.com/en-us/library/aa394091.aspx
-        public const string CounterName_Network_1 = "IO Data Bytes/sec";
+        public const string CounterName_Process_IO = "IO Data Bytes/sec";
 
         private PerformanceCounterCategory m_PerformanceCounterCategory;
 
@@ -618,13 +618,13 @@ namespace SCM_Service.Controls.PerfMon
             return 0;
         }
 
-        public double GetProcessGpuUsage(GPUProcessInfo m_process)
+        public double GetProcessGpuUsage(GPUProcessInfo gpuProcess)
         {
             try
             {
                 // A null entry or a failing read gives 0; readings are clamped to 0–100.
-                if (m_process != null)
-                    return LimitToRange(m_process.GetNextValue(), 0, 100);
+                if (gpuProcess != null)
+                    return LimitToRange(gpuProcess.GetNextValue(), 0, 100);
             }
             catch
             {
@@ -1081,7 +1081,7 @@ namespace SCM_Service.Controls.PerfMon
         {
             try
             {
-                string sWirelessName = "";
+                string sInstanceName = "";
 
                 ListNetTotalPerformanceCounter_WIFI.ForEach(counter => counter.Dispose());
                 ListNetTotalPerformanceCounter_WIFI.Clear();
@@ -1093,22 +1093,22 @@ namespace SCM_Service.Controls.PerfMon
                 List<string> sNicList = new List<string>(m_PerformanceCounterCategory.GetInstanceNames());
                 foreach (var nic in NICs)
                 {
-                    sWirelessName = ConvertToPerformanceCounterInstanceName(nic.Description);
+                    sInstanceName = ConvertToPerformanceCounterInstanceName(nic.Description);
 
                     // Adapters whose converted description has no counter instance are skipped and
                     // never count toward traffic.
-                    if (sNicList.Contains(sWirelessName))
+                    if (sNicList.Contains(sInstanceName))
                     {
                         // wireless
                         if (nic.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
                         {
-                            ListNetTotalPerformanceCounter_WIFI.Add(new PerformanceCounter(CategoryName_Network, CounterName_Network_Total, sWirelessName));
+                            ListNetTotalPerformanceCounter_WIFI.Add(new PerformanceCounter(CategoryName_Network, CounterName_Network_Total, sInstanceName));
                             ListNicWireless.Add(nic);
                         }
                         // ethernet
                         else if (nic.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
                         {
-                            ListNetTotalPerformanceCounter_LAN.Add(new PerformanceCounter(CategoryName_Network, CounterName_Network_Total, sWirelessName));
+                            ListNetTotalPerformanceCounter_LAN.Add(new PerformanceCounter(CategoryName_Network, CounterName_Network_Total, sInstanceName));
                             ListNicEthernet.Add(nic);
                         }
                     }
@@ -1235,10 +1235,10 @@ namespace SCM_Service.Controls.PerfMon
             List<Usage> lstUsage = new List<Usage>();
             // Read-only counter opened on "_Total"; its InstanceName is switched to each process
             // below.
-            var process = new PerformanceCounter(ProcessName, CounterName_CPU, InstanceName_CPU, true);
+            var process = new PerformanceCounter(CategoryName_Process, CounterName_CPU, InstanceName_CPU, true);
 
             double value = process.NextValue();
-            var category = new[] { PerformanceCounterCategory.GetCategories().First(c => c.CategoryName == ProcessName) };
+            var category = new[] { PerformanceCounterCategory.GetCategories().First(c => c.CategoryName == CategoryName_Process) };
 
             #region GPU 
             List<GPUProcessInfo> lstGpuProcess = new List<GPUProcessInfo>();
@@ -1249,39 +1249,39 @@ namespace SCM_Service.Controls.PerfMon
                 var GPUcategory =
                     new PerformanceCounterCategory(CategoryName_GPU);
 
-                foreach (string instanceeName in GPUcategory.GetInstanceNames())
+                foreach (string instanceName in GPUcategory.GetInstanceNames())
                 {
                     
                     // The second '_'-separated field of a GPU Engine instance name is used as the
                     // process id. All engine instances of one process are grouped in a single
                     // GPUProcessInfo.
-                    string[] instanceStrings = instanceeName.Split('_');
+                    string[] instanceStrings = instanceName.Split('_');
 
-                    GPUProcessInfo m_find = lstGpuProcess.FirstOrDefault(x => x.ID.Equals(instanceStrings[1]));
+                    GPUProcessInfo gpuProcess = lstGpuProcess.FirstOrDefault(x => x.ID.Equals(instanceStrings[1]));
 
                     
-                    if (m_find == null)
+                    if (gpuProcess == null)
                     {
                         try
                         {
-                            m_find = new GPUProcessInfo(Process.GetProcessById(Convert.ToInt32(instanceStrings[1])).ProcessName, instanceStrings[1]);
+                            gpuProcess = new GPUProcessInfo(Process.GetProcessById(Convert.ToInt32(instanceStrings[1])).ProcessName, instanceStrings[1]);
                         }
                         catch (ArgumentException)
                         {
                             continue;
                         }
-                        lstGpuProcess.Add(m_find);
+                        lstGpuProcess.Add(gpuProcess);
                     }
 
-                    m_find.InstancesNames.Add(instanceeName);
+                    gpuProcess.InstancesNames.Add(instanceName);
 
-                    m_find.PerfCounters.Add(new PerformanceCounter(CategoryName_GPU, CounterName_GPU, instanceeName));
+                    gpuProcess.PerfCounters.Add(new PerformanceCounter(CategoryName_GPU, CounterName_GPU, instanceName));
                 }
                 // Primes each GPU counter, so the read after the one-second sleep covers that
                 // interval.
-                foreach (var process4 in lstGpuProcess)
+                foreach (var gpuProcess in lstGpuProcess)
                 {
-                    process4.GetNextValue();
+                    gpuProcess.GetNextValue();
                 }
             }
             catch
@@ -1332,16 +1332,16 @@ namespace SCM_Service.Controls.PerfMon
 
                                 // Working Set - Private is in bytes, and dividing by 1024 gives whole
                                 // kilobytes. Example: 52,428,800 → 51200.
-                                double mem = counters.First(cnt => cnt.CounterName == CounterName_Memory_1).RawValue / (1024);
-                                double IO = counters.First(cnt => cnt.CounterName == CounterName_Network_1).RawValue;
+                                double mem = counters.First(cnt => cnt.CounterName == CounterName_Process_Memory).RawValue / 1024;
+                                double IO = counters.First(cnt => cnt.CounterName == CounterName_Process_IO).RawValue;
 
 
-                                double gRaw = 0;
+                                double gpuUsage = 0;
                                 try
                                 {
                                     // Matched by exact decimal PID text. No match passes null, which
                                     // yields 0.
-                                    gRaw = Math.Round(GetProcessGpuUsage(lstGpuProcess.Find(x => x.ID == id.ToString())), 1);
+                                    gpuUsage = Math.Round(GetProcessGpuUsage(lstGpuProcess.Find(x => x.ID == id.ToString())), 1);
                                 }
                                 catch
                                 {
@@ -1349,7 +1349,7 @@ namespace SCM_Service.Controls.PerfMon
                                 // Process CPU time is summed over all logical processors, so it is
                                 // divided by ProcessorCount. Example: 200 on 8 processors gives 25.0.
                                 value = Math.Round((CounterSample.Calculate(firstSamples[p], process.NextSample()) / Environment.ProcessorCount), 1);
-                                lstUsage.Add(new Usage { ProcessName = sProcess_Name, CPU_Usage = value, GPU_Usage = gRaw, Memory_Usage = mem, IO_Usage = IO });
+                                lstUsage.Add(new Usage { ProcessName = sProcess_Name, CPU_Usage = value, GPU_Usage = gpuUsage, Memory_Usage = mem, IO_Usage = IO });
                             }
                         }
                         catch
