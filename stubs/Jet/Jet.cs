@@ -93,7 +93,6 @@ namespace ADOX
 {
     public enum DataTypeEnum
     {
-        adInteger = 3,
         adDouble = 5,
         adVarWChar = 202,
         adLongVarWChar = 203
@@ -138,8 +137,6 @@ namespace ADOX
         {
             switch (type)
             {
-                case DataTypeEnum.adInteger:
-                    return "INTEGER";
                 case DataTypeEnum.adDouble:
                     return "DOUBLE";
                 case DataTypeEnum.adLongVarWChar:
@@ -165,13 +162,6 @@ namespace ADOX
         {
             List.Add(Tuple.Create(Item, Type, DefinedSize));
         }
-    }
-
-    public class Column
-    {
-        public Catalog ParentCatalog { get; set; }
-
-        public DataTypeEnum Type { get; set; }
     }
 }
 

@@ -128,16 +128,10 @@ namespace SCM_Service.function
 
                 try
                 {
-                    Column column;
                     Table tab;
 
                     tab = new Table();
                     tab.Name = "DriverUtility";
-                    column = new Column();
-                    // This Column object is never appended to any table. Only the columns added
-                    // through tab.Columns.Append make up the schema.
-                    column.ParentCatalog = cat;
-                    column.Type = DataTypeEnum.adInteger;
                     // DateTime is stored as text up to 50 characters, not as a Jet date.
                     tab.Columns.Append("DateTime", DataTypeEnum.adVarWChar, 50);
                     tab.Columns.Append("Name", DataTypeEnum.adVarWChar, 150);
@@ -151,9 +145,6 @@ namespace SCM_Service.function
 
                     tab = new Table();
                     tab.Name = "Fan_temp";
-                    column = new Column();
-                    column.ParentCatalog = cat;
-                    column.Type = DataTypeEnum.adInteger;
                     tab.Columns.Append("DateTime", DataTypeEnum.adVarWChar, 50);
                     // For adDouble the defined size of 50 is passed, but a fixed-size numeric type
                     // does not use it.
@@ -169,9 +160,6 @@ namespace SCM_Service.function
                     // The order of these 21 columns must match the parameter order in
                     // InsertRawData exactly.
                     tab.Name = "RawData";
-                    column = new Column();
-                    column.ParentCatalog = cat;
-                    column.Type = DataTypeEnum.adInteger;
                     tab.Columns.Append("DateTime", DataTypeEnum.adVarWChar, 50);
                     tab.Columns.Append("BIOS", DataTypeEnum.adVarWChar, 50);
                     tab.Columns.Append("EC", DataTypeEnum.adVarWChar, 50);
@@ -497,14 +485,12 @@ namespace SCM_Service.function
                     connection.Close();
                 }
             }
-            catch (System.Exception eLog1)
+            catch (System.Exception)
             {
-                string sEx = eLog1.Message;
-
                 _dateTime = DateTime.Now;
                 _dateTime = _dateTime.AddDays(1);
                 str_return_Date = _dateTime.ToString("yyyy/MM/dd");
-            };
+            }
 
             return str_return_Date;
         }
@@ -821,7 +807,7 @@ namespace SCM_Service.function
                     //向ManagementObjectCollection传递WMI类名
                     foreach (ManagementBaseObject MBO in searcher.Get())
                     {
-                        sReturn = Convert.ToString(((ManagementObject)MBO)["Name"]);
+                        sReturn = Convert.ToString(MBO["Name"]);
                         break;
                     }
                 }
@@ -907,7 +893,7 @@ namespace SCM_Service.function
                     // If several BIOS instances are returned, the last one wins.
                     foreach (ManagementBaseObject oWmiDataObject in psWmiDataSearcher.Get())
                     {
-                        sReturn = Convert.ToString(((ManagementObject)oWmiDataObject)["SMBIOSBIOSVersion"]);
+                        sReturn = Convert.ToString(oWmiDataObject["SMBIOSBIOSVersion"]);
                     }
                 }
             }
@@ -928,7 +914,7 @@ namespace SCM_Service.function
         public static string GetProductInfo()
         {
             // "FFFFFFFF" is returned when the query fails or finds no instance.
-            string mStrCmd = "FFFFFFFF";
+            string sReturn = "FFFFFFFF";
             try
             {
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2",
@@ -939,7 +925,7 @@ namespace SCM_Service.function
                     {
                         // IdentifyingNumber from the first instance only. A null property becomes
                         // an empty string.
-                        mStrCmd = Convert.ToString(((ManagementObject)MBO)["IdentifyingNumber"]);
+                        sReturn = Convert.ToString(MBO["IdentifyingNumber"]);
                         break;
                     }
                 }
@@ -948,7 +934,7 @@ namespace SCM_Service.function
             {
 
             }
-            return mStrCmd;
+            return sReturn;
         }
 
 
