@@ -19,7 +19,7 @@ namespace SCM_Service.function
         {
             // Created before the try so callers always get an object back. Fields that were not
             // read keep their defaults.
-            BatteryInfoList _GetBatteryInfo = new BatteryInfoList();
+            BatteryInfoList batteryInfo = new BatteryInfoList();
 
             try
             {
@@ -29,10 +29,10 @@ namespace SCM_Service.function
                 {
                     foreach (ManagementObject obj1 in searcher.Get())
                     {
-                        _GetBatteryInfo.ID = obj1["UniqueID"].ToString();
+                        batteryInfo.ID = obj1["UniqueID"].ToString();
                         // The value is parsed as text and then converted. A missing or non-numeric
                         // value throws, and the catch below ends the whole method.
-                        _GetBatteryInfo.DesignedCapacity = Convert.ToInt32(obj1["DesignedCapacity"].ToString());
+                        batteryInfo.DesignedCapacity = Convert.ToInt32(obj1["DesignedCapacity"].ToString());
                     }
                 }
 
@@ -42,21 +42,21 @@ namespace SCM_Service.function
                 {
                     foreach (ManagementObject obj1 in searcher.Get())
                     {
-                        _GetBatteryInfo.FullChargedCapacity = Convert.ToInt32(obj1["FullChargedCapacity"].ToString());
+                        batteryInfo.FullChargedCapacity = Convert.ToInt32(obj1["FullChargedCapacity"].ToString());
                     }
                 }
 
                 // Both capacities must be positive before dividing. Otherwise HealthDegree stays
                 // at its default, which also guards against dividing by zero.
-                if (_GetBatteryInfo.DesignedCapacity > 0 && _GetBatteryInfo.FullChargedCapacity > 0)
+                if (batteryInfo.DesignedCapacity > 0 && batteryInfo.FullChargedCapacity > 0)
                 {
-                    _GetBatteryInfo.HealthDegree = (int)Math.Round((_GetBatteryInfo.FullChargedCapacity / _GetBatteryInfo.DesignedCapacity * 100));
+                    batteryInfo.HealthDegree = (int)Math.Round(batteryInfo.FullChargedCapacity / batteryInfo.DesignedCapacity * 100);
                 }
 
                 // The power line status is read last, so any WMI failure above skips it and
                 // PowerLineStatus keeps its default.
                 PowerStatus systemPowerStatus = SystemInformation.PowerStatus;
-                _GetBatteryInfo.PowerLineStatus = systemPowerStatus.PowerLineStatus.ToString(); // 插牆充電時為Online
+                batteryInfo.PowerLineStatus = systemPowerStatus.PowerLineStatus.ToString(); // 插牆充電時為Online
 
             }
             catch
@@ -64,7 +64,7 @@ namespace SCM_Service.function
 
             }
 
-            return _GetBatteryInfo;
+            return batteryInfo;
 
         } // GetBatteryInfo
     } // BatteryInfo

@@ -1,5 +1,3 @@
-using System.Management;
-
 namespace SCM_Service.function
 {
     /// <summary>
