@@ -293,7 +293,7 @@ namespace Setup
             {
                 // If the value does not parse, EnclosureType becomes 0, which is rejected.
                 Byte.TryParse(Registry.GetValue(REG_HardwareConfig, "EnclosureType", "").ToString(), out EnclosureType);
-                if (EnclosureType != 10 && EnclosureType != (byte)0x1F)
+                if (EnclosureType != 10 && EnclosureType != 0x1F)
                 {
                     return false;
                 }
@@ -302,14 +302,14 @@ namespace Setup
             {
                 return false;
             }
-            //check manufacurer
-            string raw_manufacrurer = "";
+            //check manufacturer
+            string raw_manufacturer = "";
             try
             {
-                raw_manufacrurer = Registry.GetValue(REG_HardwareConfig, "BaseBoardManufacturer", "").ToString();
+                raw_manufacturer = Registry.GetValue(REG_HardwareConfig, "BaseBoardManufacturer", "").ToString();
                 // The board maker only has to contain one entry, ignoring case, so a longer
                 // manufacturer string still matches.
-                if (!MANUFACTURER_LIST.Any(raw_manufacrurer.IgnoreCaseContains))
+                if (!MANUFACTURER_LIST.Any(raw_manufacturer.IgnoreCaseContains))
                     return false;
             }
             catch
@@ -371,7 +371,7 @@ namespace Setup
                     }
                 }
             }
-            var NBDatFullPath = System.IO.Path.Combine(new[] { System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFilesX86) + @"\MSI\One Dragon Center\Data\NB.dat" });
+            var NBDatFullPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + @"\MSI\One Dragon Center\Data\NB.dat";
             if (File.Exists(NBDatFullPath))
             {
                 try
@@ -379,10 +379,10 @@ namespace Setup
                     // Each non-empty line of NB.dat is a product name. Lines containing "//" are
                     // skipped. The comparison uses the untrimmed line, so surrounding spaces stop
                     // a match.
-                    string[] NB_UUIDs = CS_CommonAPI.C_File.GetFileContent(NBDatFullPath).Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
-                    foreach (var uuid in NB_UUIDs)
+                    string[] NB_Products = CS_CommonAPI.C_File.GetFileContent(NBDatFullPath).Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    foreach (var nbProduct in NB_Products)
                     {
-                        if (!string.IsNullOrEmpty(uuid.Trim()) && uuid.Trim().IndexOf("//") < 0 && product.IgnoreCaseEquals(uuid))
+                        if (!string.IsNullOrEmpty(nbProduct.Trim()) && nbProduct.Trim().IndexOf("//") < 0 && product.IgnoreCaseEquals(nbProduct))
                         {
                             return true;
                         }
@@ -396,79 +396,78 @@ namespace Setup
                 }
             }
             {
-                var ProductName = product;
                 // Each series needs both words, for example "GL65" and "Leopard". Only the first
                 // matching series branch is checked, because of the else-if chain.
-                if (ProductName.IgnoreCaseContains(new string[] { "GL65", "Leopard" }))
+                if (product.IgnoreCaseContains(new string[] { "GL65", "Leopard" }))
                 {
-                    if (ProductName.IgnoreCaseContains(new string[] { "9SCSK" }) || ProductName.IgnoreCaseContains(new string[] { "9SCSR" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SCXK" }) || ProductName.IgnoreCaseContains(new string[] { "9SCXR" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SDK" }) || ProductName.IgnoreCaseContains(new string[] { "9SEK" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SFK" }) || ProductName.IgnoreCaseContains(new string[] { "9SFSK" }) || ProductName.IgnoreCaseContains(new string[] { "9SFSR" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SFR" }) || ProductName.IgnoreCaseContains(new string[] { "9SER" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SDR" }))
+                    if (product.IgnoreCaseContains(new string[] { "9SCSK" }) || product.IgnoreCaseContains(new string[] { "9SCSR" })
+                        || product.IgnoreCaseContains(new string[] { "9SCXK" }) || product.IgnoreCaseContains(new string[] { "9SCXR" })
+                        || product.IgnoreCaseContains(new string[] { "9SDK" }) || product.IgnoreCaseContains(new string[] { "9SEK" })
+                        || product.IgnoreCaseContains(new string[] { "9SFK" }) || product.IgnoreCaseContains(new string[] { "9SFSK" }) || product.IgnoreCaseContains(new string[] { "9SFSR" })
+                        || product.IgnoreCaseContains(new string[] { "9SFR" }) || product.IgnoreCaseContains(new string[] { "9SER" })
+                        || product.IgnoreCaseContains(new string[] { "9SDR" }))
                     {
                         return true;
                     }
                 }
-                else if (ProductName.IgnoreCaseContains(new string[] { "GP65", "Leopard" }))
+                else if (product.IgnoreCaseContains(new string[] { "GP65", "Leopard" }))
                 {
-                    if (ProductName.IgnoreCaseContains(new string[] { "9SCSK" }) || ProductName.IgnoreCaseContains(new string[] { "9SCSR" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SCXK" }) || ProductName.IgnoreCaseContains(new string[] { "9SCXR" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SDK" }) || ProductName.IgnoreCaseContains(new string[] { "9SEK" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SFK" }) || ProductName.IgnoreCaseContains(new string[] { "9SFSK" }) || ProductName.IgnoreCaseContains(new string[] { "9SFS" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SFSR" }) || ProductName.IgnoreCaseContains(new string[] { "9SF" }) || ProductName.IgnoreCaseContains(new string[] { "9SFR" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SE" }) || ProductName.IgnoreCaseContains(new string[] { "9SER" }) || ProductName.IgnoreCaseContains(new string[] { "9SD" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SDR" }))
+                    if (product.IgnoreCaseContains(new string[] { "9SCSK" }) || product.IgnoreCaseContains(new string[] { "9SCSR" })
+                        || product.IgnoreCaseContains(new string[] { "9SCXK" }) || product.IgnoreCaseContains(new string[] { "9SCXR" })
+                        || product.IgnoreCaseContains(new string[] { "9SDK" }) || product.IgnoreCaseContains(new string[] { "9SEK" })
+                        || product.IgnoreCaseContains(new string[] { "9SFK" }) || product.IgnoreCaseContains(new string[] { "9SFSK" }) || product.IgnoreCaseContains(new string[] { "9SFS" })
+                        || product.IgnoreCaseContains(new string[] { "9SFSR" }) || product.IgnoreCaseContains(new string[] { "9SF" }) || product.IgnoreCaseContains(new string[] { "9SFR" })
+                        || product.IgnoreCaseContains(new string[] { "9SE" }) || product.IgnoreCaseContains(new string[] { "9SER" }) || product.IgnoreCaseContains(new string[] { "9SD" })
+                        || product.IgnoreCaseContains(new string[] { "9SDR" }))
                     {
                         return true;
                     }
                 }
-                else if (ProductName.IgnoreCaseContains(new string[] { "GL75", "Leopard" }))
+                else if (product.IgnoreCaseContains(new string[] { "GL75", "Leopard" }))
                 {
-                    if (ProductName.IgnoreCaseContains(new string[] { "9SCSK" }) || ProductName.IgnoreCaseContains(new string[] { "9SCSR" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SCXK" }) || ProductName.IgnoreCaseContains(new string[] { "9SCXR" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SDK" }) || ProductName.IgnoreCaseContains(new string[] { "9SEK" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SFK" }) || ProductName.IgnoreCaseContains(new string[] { "9SFSK" }) || ProductName.IgnoreCaseContains(new string[] { "9SFSR" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SFR" }) || ProductName.IgnoreCaseContains(new string[] { "9SER" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SDR" }))
+                    if (product.IgnoreCaseContains(new string[] { "9SCSK" }) || product.IgnoreCaseContains(new string[] { "9SCSR" })
+                        || product.IgnoreCaseContains(new string[] { "9SCXK" }) || product.IgnoreCaseContains(new string[] { "9SCXR" })
+                        || product.IgnoreCaseContains(new string[] { "9SDK" }) || product.IgnoreCaseContains(new string[] { "9SEK" })
+                        || product.IgnoreCaseContains(new string[] { "9SFK" }) || product.IgnoreCaseContains(new string[] { "9SFSK" }) || product.IgnoreCaseContains(new string[] { "9SFSR" })
+                        || product.IgnoreCaseContains(new string[] { "9SFR" }) || product.IgnoreCaseContains(new string[] { "9SER" })
+                        || product.IgnoreCaseContains(new string[] { "9SDR" }))
                     {
                         return true;
                     }
                 }
-                else if (ProductName.IgnoreCaseContains(new string[] { "GP75", "Leopard" }))
+                else if (product.IgnoreCaseContains(new string[] { "GP75", "Leopard" }))
                 {
-                    if (ProductName.IgnoreCaseContains(new string[] { "9SCSK" }) || ProductName.IgnoreCaseContains(new string[] { "9SCSR" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SCXK" }) || ProductName.IgnoreCaseContains(new string[] { "9SCXR" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SDK" }) || ProductName.IgnoreCaseContains(new string[] { "9SEK" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SFK" }) || ProductName.IgnoreCaseContains(new string[] { "9SFSK" }) || ProductName.IgnoreCaseContains(new string[] { "9SFSR" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SFR" }) || ProductName.IgnoreCaseContains(new string[] { "9SER" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SDR" }))
+                    if (product.IgnoreCaseContains(new string[] { "9SCSK" }) || product.IgnoreCaseContains(new string[] { "9SCSR" })
+                        || product.IgnoreCaseContains(new string[] { "9SCXK" }) || product.IgnoreCaseContains(new string[] { "9SCXR" })
+                        || product.IgnoreCaseContains(new string[] { "9SDK" }) || product.IgnoreCaseContains(new string[] { "9SEK" })
+                        || product.IgnoreCaseContains(new string[] { "9SFK" }) || product.IgnoreCaseContains(new string[] { "9SFSK" }) || product.IgnoreCaseContains(new string[] { "9SFSR" })
+                        || product.IgnoreCaseContains(new string[] { "9SFR" }) || product.IgnoreCaseContains(new string[] { "9SER" })
+                        || product.IgnoreCaseContains(new string[] { "9SDR" }))
                     {
                         return true;
                     }
                 }
-                else if (ProductName.IgnoreCaseContains(new string[] { "GF63", "Thin" }))
+                else if (product.IgnoreCaseContains(new string[] { "GF63", "Thin" }))
                 {
                     // The shorter codes such as "9SCS" also match "9SCSR" and "9SCSK", because
                     // matching is by substring.
-                    if (ProductName.IgnoreCaseContains(new string[] { "9SCS" }) || ProductName.IgnoreCaseContains(new string[] { "9SCSR" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SCX" }) || ProductName.IgnoreCaseContains(new string[] { "9SCXR" }))
+                    if (product.IgnoreCaseContains(new string[] { "9SCS" }) || product.IgnoreCaseContains(new string[] { "9SCSR" })
+                        || product.IgnoreCaseContains(new string[] { "9SCX" }) || product.IgnoreCaseContains(new string[] { "9SCXR" }))
                     {
                         return true;
                     }
                 }
-                else if (ProductName.IgnoreCaseContains(new string[] { "GF75", "Thin" }))
+                else if (product.IgnoreCaseContains(new string[] { "GF75", "Thin" }))
                 {
-                    if (ProductName.IgnoreCaseContains(new string[] { "9SCS" }) || ProductName.IgnoreCaseContains(new string[] { "9SCSR" }) || ProductName.IgnoreCaseContains(new string[] { "9SCSK" })
-                        || ProductName.IgnoreCaseContains(new string[] { "9SCX" }) || ProductName.IgnoreCaseContains(new string[] { "9SCXR" }) || ProductName.IgnoreCaseContains(new string[] { "9SCXK" }))
+                    if (product.IgnoreCaseContains(new string[] { "9SCS" }) || product.IgnoreCaseContains(new string[] { "9SCSR" }) || product.IgnoreCaseContains(new string[] { "9SCSK" })
+                        || product.IgnoreCaseContains(new string[] { "9SCX" }) || product.IgnoreCaseContains(new string[] { "9SCXR" }) || product.IgnoreCaseContains(new string[] { "9SCXK" }))
                     {
                         return true;
                     }
                 }
-                else if (ProductName.IgnoreCaseContains(new string[] { "GF65", "Thin" }))
+                else if (product.IgnoreCaseContains(new string[] { "GF65", "Thin" }))
                 {
-                    if (ProductName.IgnoreCaseContains(new string[] { "9SEX" }) || ProductName.IgnoreCaseContains(new string[] { "9SEXR" }))
+                    if (product.IgnoreCaseContains(new string[] { "9SEX" }) || product.IgnoreCaseContains(new string[] { "9SEXR" }))
                     {
                         return true;
                     }
