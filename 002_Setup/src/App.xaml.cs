@@ -23,7 +23,6 @@ namespace Setup
                 Assembly entryAssembly = Assembly.GetEntryAssembly();
                 string strResourceName = string.Format("{0}.Dll.{1}.dll", entryAssembly.EntryPoint.DeclaringType.Namespace, new AssemblyName(args.Name).Name);
                 Assembly executingAssembly = Assembly.GetExecutingAssembly();
-                executingAssembly.GetManifestResourceNames();
                 byte[] rawAssembly;
 
                 try

@@ -32,11 +32,10 @@ namespace Setup
         {
             var thisAssem = Assembly.GetExecutingAssembly().GetName();
             mFormatProvider = new CultureInfo("en-us");
-            var today = DateTime.Now.ToString("yyyy-MM-dd", mFormatProvider);
             mFilename = "NBFoundationServiceSetup.log";
             // If the directory cannot be created, later writes fail inside WriteLine and are only
             // printed to the console.
-            mPath = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MSI\NoteBook\PELRAVEL NBFoundation Service\";
+            mPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MSI\NoteBook\PELRAVEL NBFoundation Service\";
             try
             {
                 if (!Directory.Exists(mPath))
