@@ -15,7 +15,7 @@ namespace OmApSvcBroker.PopWindow
             base.OnSourceInitialized(e);
             // The window handle only exists from this point, so this can't move to the
             // constructor.
-            OmApSvcBroker.CS.Cfunction.SetWindowExTransparent(new WindowInteropHelper(this).Handle);
+            SetWindowExTransparent(new WindowInteropHelper(this).Handle);
         }
 
         private System.Windows.Media.Animation.Storyboard sbShow = new System.Windows.Media.Animation.Storyboard();
@@ -127,7 +127,7 @@ namespace OmApSvcBroker.PopWindow
 
         public void ChnageUI(bool IsDark)
         {
-            OmApSvcBroker.CS.Cfunction.ChangeUI_Color(IsDark, this);
+            ChangeUI_Color(IsDark, this);
         }
     }
 }
